@@ -33,6 +33,7 @@ namespace ControlPLC
             };
             form.Controls.AddRange(new Control[] { txtWidth, btnAdjust, lblState });
             form.ShowDialog();
+            form.Dispose();
         }
     }
 }

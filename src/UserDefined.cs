@@ -70,7 +70,7 @@ namespace UserDefined
                     FormESA.CM = this.m_CM;
                     FormESA.BarRead = this.m_read;
                     FormESA.ShowDialog();
-
+                    FormESA.Dispose();
                 }
             }
 
@@ -165,7 +165,10 @@ namespace UserDefined
             ControlPLC.Controller Form_Controller = new ControlPLC.Controller();
             // ParamList must hold a string in its first entry; an empty array throws
             // IndexOutOfRangeException.
-            Form_Controller.AdjustWidth((string)(ParamList[0]));
+            if (Form_Controller.AdjustWidth((string)(ParamList[0])) == false)
+            {
+                strErr = "AdjustWidth NG";
+            }
         }
         //--------------------------------------------------
         public bool CheckDataForLaserRun(object[] CheckDataList, ref object CheckResult, ref string strErr)
@@ -237,16 +240,14 @@ namespace UserDefined
         string Priority, string submit, ref string strErr)
         {
             string strcsvError = "";
-            // The upload result and its error text stay local, so this method returns true and
-            // leaves strErr unchanged whatever the upload reports.
             bool state = m_CM.SoloUpdataToPDCA(index, BarcodeData, ae_vendor,
              cycle_time, power, frequency, cutting_speed,
              number_of_cuts, cut_edge_gap_y, cut_edge_angle,
              fiducial_y_afterhb, fiducial_x_afterhb, fiducial_cc_afterhb,
              MACHINE_ID, Operator_ID, Mode, TestSeriesID,
              Priority, submit, ref strcsvError);
-
-            return true;
+            strErr = strcsvError;
+            return state;
         }
     }
 }

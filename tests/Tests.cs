@@ -86,8 +86,8 @@ public class Jobs : IClassFixture<Stubs>
         Assert.Equal("SN9 not found", this.m_strErr);
         Assert.True(this.Upload("SN9", false));
         Assert.Equal(0, this.m_iResult);
-        // UpDataRunData keeps this result local.
-        Assert.True(new CommunicationModel().SoloUpdataToPDCA(1, "SN0002", "1", "1", "1", "1", "1", "1", "1", "1", "1", "1", "1", "1", "1", "1", "1", "1", "1", ref this.m_strErr));
+        Assert.False(this.m_user.UpDataRunData(1, "SN9", "1", "1", "1", "1", "1", "1", "1", "1", "1", "1", "1", "1", "1", "1", "1", "1", "1", ref this.m_strErr));
+        Assert.Equal("SN9 not found", this.m_strErr);
     }
     //------
     [Fact]
@@ -100,12 +100,12 @@ public class Jobs : IClassFixture<Stubs>
     [Fact]
     public void WidthFromCommandAndDebugForm()
     {
+        this.m_user.RunExtendCmd(new object[] { "" }, ref this.m_strErr);
+        Assert.Equal("AdjustWidth NG", this.m_strErr);
         this.m_user.RunExtendCmd(new object[] { "12.5" }, ref this.m_strErr);
         Assert.Equal("12.5", CommunicationModel.Ask(new TcpClient("127.0.0.1", 8501), "RD DM100"));
         WorkForm(delegate (Form form)
         {
-            ((Button)form.Controls[1]).PerformClick();
-            Assert.Equal("NG", form.Controls[2].Text);
             form.Controls[0].Text = "20";
             ((Button)form.Controls[1]).PerformClick();
             Assert.Equal("OK", form.Controls[2].Text);

@@ -34,8 +34,7 @@ namespace UserDefined
         public string GetVision()
         {
             // Format is program version, then interface version, separated by an underscore.
-            string strInfo = "01_04";//程序版本_接口版本
-            return strInfo;
+            return "01_04";//程序版本_接口版本
         }
         //--------------------------------------------------
         public static void GetInfo(ref string Name, ref string Vsersion, ref string Editer)
@@ -143,8 +142,7 @@ namespace UserDefined
             // Always returns 0 with Data set to null.
             strErr = "";
             Data = null;
-            int iRtn = 0;
-            return iRtn;
+            return 0;
         }
         public string UpdataMarkData(string SN, string ID = "AUTOMATION-LOAD")
         {
@@ -206,8 +204,7 @@ namespace UserDefined
         {
             try
             {
-                bool bRtn = m_CM.UpdataToPDCA(RunData, ref UpdataResult, ref strErr, IsPDCA);
-                return bRtn;
+                return m_CM.UpdataToPDCA(RunData, ref UpdataResult, ref strErr, IsPDCA);
             }
             catch (Exception e)
             {
@@ -239,15 +236,12 @@ namespace UserDefined
         string MACHINE_ID, string Operator_ID, string Mode, string TestSeriesID,
         string Priority, string submit, ref string strErr)
         {
-            string strcsvError = "";
-            bool state = m_CM.SoloUpdataToPDCA(index, BarcodeData, ae_vendor,
+            return m_CM.SoloUpdataToPDCA(index, BarcodeData, ae_vendor,
              cycle_time, power, frequency, cutting_speed,
              number_of_cuts, cut_edge_gap_y, cut_edge_angle,
              fiducial_y_afterhb, fiducial_x_afterhb, fiducial_cc_afterhb,
              MACHINE_ID, Operator_ID, Mode, TestSeriesID,
-             Priority, submit, ref strcsvError);
-            strErr = strcsvError;
-            return state;
+             Priority, submit, ref strErr);
         }
     }
 }

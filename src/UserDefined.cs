@@ -37,10 +37,10 @@ namespace UserDefined
             return "01_04";//程序版本_接口版本
         }
         //--------------------------------------------------
-        public static void GetInfo(ref string Name, ref string Vsersion, ref string Editer)
+        public static void GetInfo(ref string Name, ref string Version, ref string Editer)
         {
             Name = "UserDefined";
-            Vsersion = "20191004";
+            Version = "20191004";
             Editer = "Jdoe";
         }
         //--------------------------------------------------
@@ -63,13 +63,13 @@ namespace UserDefined
                 }
                 if (FormType == 3)
                 {
-                    HG_p212.FormParam FormESA = new HG_p212.FormParam();
+                    HG_p212.FormParam Form_Param = new HG_p212.FormParam();
                     // The parameter form shares this instance's server and reader connections
                     // instead of opening its own.
-                    FormESA.CM = this.m_CM;
-                    FormESA.BarRead = this.m_read;
-                    FormESA.ShowDialog();
-                    FormESA.Dispose();
+                    Form_Param.CM = this.m_CM;
+                    Form_Param.BarRead = this.m_read;
+                    Form_Param.ShowDialog();
+                    Form_Param.Dispose();
                 }
             }
 
@@ -85,7 +85,7 @@ namespace UserDefined
         {
             strErr = "";
             Data = null;
-            int bRtn = 0;
+            int iRtn = 0;
             // Recreates the reader if it is null, so a barcode read can still reconnect after the
             // field has been cleared.
             if (this.m_read == null)
@@ -132,9 +132,9 @@ namespace UserDefined
             if (bData == true)
             {
                 Data = new string[] { strData };
-                bRtn = 1;
+                iRtn = 1;
             }
-            return bRtn;
+            return iRtn;
         }
         //--------------------------------------------------
         public int UpdataMarkData(int AimDataCount,ref string[] Data, ref string strErr)
@@ -146,13 +146,13 @@ namespace UserDefined
         }
         public string UpdataMarkData(string SN, string ID = "AUTOMATION-LOAD")
         {
-            string Station_Code = "";
-            // Station_Code carries the server's message back; on an empty WIP it is shown to the
+            string strMsg = "";
+            // strMsg carries the server's message back; on an empty WIP it is shown to the
             // operator instead of being returned.
-            string WIP = m_CM.GetRFAWIP(SN, ID, ref Station_Code);
+            string WIP = m_CM.GetRFAWIP(SN, ID, ref strMsg);
             if(WIP == "")
             {
-                MessageBox.Show(Station_Code);
+                MessageBox.Show(strMsg);
             }
             return WIP;
         }
@@ -175,20 +175,20 @@ namespace UserDefined
             // The first entry of CheckDataList must be a string serial number; a different type
             // throws InvalidCastException here, before the try block, so the exception reaches the
             // caller rather than being turned into false.
-            string Station_Code = m_CM.GetRFAWIP((string)(CheckDataList[0]),"AE-8", ref strErr);
+            string WIP = m_CM.GetRFAWIP((string)(CheckDataList[0]),"AE-8", ref strErr);
             try
             {
-                // An empty result means the tracking server gave no station; the method still
+                // An empty result means the tracking server gave no WIP; the method still
                 // returns true and reports -1 through CheckResult, so callers must check
                 // CheckResult as well as the return value.
-                if (Station_Code == "")
+                if (WIP == "")
                 {
                     MessageBox.Show(strErr);
                     CheckResult = -1;
                 }
                 else
                 {
-                    CheckResult = Station_Code;
+                    CheckResult = WIP;
                 }
                 return true;
             }
